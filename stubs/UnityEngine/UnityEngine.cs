@@ -2,6 +2,7 @@
 // game stand-in and the example call. GameObject calls Awake and then Start on a component it adds,
 // as the engine does; fonts are plain named objects, nothing is rendered.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -32,6 +33,12 @@ namespace UnityEngine
                 component.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new System.Type[0], null)
                     ?.Invoke(component, null);
             return component;
+        }
+
+        // No child objects here: the components on this object are all there is.
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            return components.OfType<T>().ToArray();
         }
     }
 
