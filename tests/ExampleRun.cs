@@ -15,12 +15,43 @@ namespace LguRuTranslation.Tests
         public static readonly string ExampleDir = typeof(ExampleRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .Single(a => a.Key == "ExampleDir").Value;
 
-        public static string NewGameFolder() => Directory.CreateTempSubdirectory("lgu-game-").FullName;
+        private static readonly string Root = NewRoot();
 
-        public static string Run(string game, params string[] args)
+        private static string NewRoot()
+        {
+            string root = Directory.CreateTempSubdirectory("lgu-tests-").FullName;
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(root, true);
+            return root;
+        }
+
+        /// <summary>A new game folder with these files in BepInEx/config.</summary>
+        public static string Game(params (string Name, string Text)[] configFiles)
+        {
+            string game = Directory.CreateDirectory(Path.Combine(Root, "game-" + Guid.NewGuid())).FullName;
+            string config = Directory.CreateDirectory(Path.Combine(game, "BepInEx", "config")).FullName;
+            foreach (var (name, text) in configFiles) File.WriteAllText(Path.Combine(config, name), text);
+            return game;
+        }
+
+        public static (string, string) Settings(string line) => ("ru.lgu.translation.cfg", "[General]\n" + line);
+
+        /// <summary>A dictionary that translates only the add-on's level line.</summary>
+        public static string LevelLine(string translation) => $$"""{"LVL {0}: {1}% less bee damage": "{{translation}} {0}"}""";
+
+        /// <summary>A copy of the example's folder, for files put beside LguRuTranslation.dll.</summary>
+        public static string CopyOfExample()
+        {
+            string copy = Directory.CreateDirectory(Path.Combine(Root, "example-" + Guid.NewGuid())).FullName;
+            foreach (string file in Directory.GetFiles(ExampleDir)) File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+            return copy;
+        }
+
+        public static string Run(string game, params string[] args) => RunFrom(ExampleDir, game, args);
+
+        public static string RunFrom(string exampleDir, string game, params string[] args)
         {
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = game, RedirectStandardOutput = true, RedirectStandardError = true };
-            start.ArgumentList.Add(Path.Combine(ExampleDir, "Example.dll"));
+            start.ArgumentList.Add(Path.Combine(exampleDir, "Example.dll"));
             foreach (string arg in args) start.ArgumentList.Add(arg);
             using Process process = Process.Start(start);
             var error = process.StandardError.ReadToEndAsync();

@@ -25,8 +25,8 @@ public class HUDManager : MonoBehaviour
 
     private void Awake()
     {
-        tipsPanelHeader = gameObject.AddComponent<TextMeshProUGUI>();
-        tipsPanelBody = gameObject.AddComponent<TextMeshProUGUI>();
+        tipsPanelHeader = new GameObject().AddComponent<TextMeshProUGUI>();
+        tipsPanelBody = new GameObject().AddComponent<TextMeshProUGUI>();
     }
 
     public void DisplayTip(string headerText, string bodyText)

@@ -36,7 +36,7 @@ namespace MoreShipUpgrades.UpgradeComponents
 
         public static string LevelLine(int level, int percent)
         {
-            return string.Format("LVL {0}: bees deal {1}% less damage", level, percent);
+            return string.Format("LVL {0}: {1}% less bee damage", level, percent);
         }
     }
 
