@@ -6,11 +6,9 @@ namespace TMPro
 {
     public class TMP_FontAsset : Object
     {
-        public Font sourceFontFile { get; private set; }
-
         public static TMP_FontAsset CreateFontAsset(Font font)
         {
-            return new TMP_FontAsset { name = font.name + " SDF", sourceFontFile = font };
+            return new TMP_FontAsset { name = font.name + " SDF" };
         }
     }
 
