@@ -409,10 +409,10 @@ namespace LguRuTranslation
 
             // Second try: every "your crew" is swapped for "{0}" so the text can match a template
             // entry. For example, "gives your crew 5%" is looked up as "gives {0} 5%".
-            string attached = normalized.Replace("your crew", "{0}");
-            if (NormalizedDict.TryGetValue(attached, out string attached2))
+            string withPlaceholder = normalized.Replace("your crew", "{0}");
+            if (NormalizedDict.TryGetValue(withPlaceholder, out string templateTranslation))
             {
-                translated = attached2;
+                translated = templateTranslation;
                 return true;
             }
 
