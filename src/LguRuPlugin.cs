@@ -475,9 +475,9 @@ namespace LguRuTranslation
                 Type tmpFontAssetType = Type.GetType("TMPro.TMP_FontAsset, Unity.TextMeshPro");
                 if (tmpFontAssetType == null) { _fontFailed = true; return null; }
 
-                MethodInfo createBuiltIn = tmpFontAssetType.GetMethod("CreateFontAsset",
+                MethodInfo createFontAsset = tmpFontAssetType.GetMethod("CreateFontAsset",
                     new Type[] { typeof(UnityEngine.Font) });
-                if (createBuiltIn == null) { _fontFailed = true; return null; }
+                if (createFontAsset == null) { _fontFailed = true; return null; }
 
                 UnityEngine.Font src = null;
                 try { src = Resources.GetBuiltinResource<UnityEngine.Font>("LegacyRuntime.ttf"); } catch { }
@@ -492,7 +492,7 @@ namespace LguRuTranslation
 
                 if (src != null)
                 {
-                    object asset = createBuiltIn.Invoke(null, new object[] { src });
+                    object asset = createFontAsset.Invoke(null, new object[] { src });
                     if (asset != null)
                     {
                         Log?.LogInfo("Шрифт терминала: TMP-ассет создан из встроенного шрифта");
